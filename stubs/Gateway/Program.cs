@@ -57,23 +57,17 @@ public static class Gateway
         app.MapPost("api/v1/validatie", async (HttpRequest request) =>
         {
             var body = await ReadBody(request);
-            return body == null
-                ? Error(400, "The body is not a JSON object.")
-                : Results.Json(new JsonObject
-                {
-                    ["key"] = Text(body, "key"),
-                    ["rol"] = Text(body, "rol"),
-                    ["abonnee"] = Subscribes(subscriptions, Text(body, "key"), Text(body, "rol"), Text(body, "BerichtType"))
-                });
+            return Results.Json(new JsonObject
+            {
+                ["key"] = Text(body, "key"),
+                ["rol"] = Text(body, "rol"),
+                ["abonnee"] = Subscribes(subscriptions, Text(body, "key"), Text(body, "rol"), Text(body, "BerichtType"))
+            });
         });
 
         app.MapPost("api/v1/bericht", async (HttpRequest request) =>
         {
             var body = await ReadBody(request);
-            if (body == null)
-            {
-                return Error(400, "The body is not a JSON object.");
-            }
             if (!Subscribes(subscriptions, Text(body, "GebruikerID"), Text(body, "SoortGebruiker"), Text(body, "BerichtType")))
             {
                 return Error(400, "User " + Text(body, "GebruikerID") + " (" + Text(body, "SoortGebruiker") + ") does not subscribe to " + Text(body, "BerichtType") + ".");
@@ -107,18 +101,18 @@ public static class Gateway
         group.MapPost("case/case_create", async (HttpRequest request) =>
         {
             var body = await ReadBody(request);
-            var department = body == null ? null : Text(body, "department");
+            var department = Text(body, "department");
             var type = department == null ? null : (store.Departments[department] as JsonArray)?
-                .FirstOrDefault(candidate => Text(candidate!.AsObject(), "case_code") == Text(body!, "case_type_code"));
+                .FirstOrDefault(candidate => Text(candidate!.AsObject(), "case_code") == Text(body, "case_type_code"));
             if (type == null)
             {
-                return Error(400, "No case type " + body?["case_type_code"] + " in department " + department + ".");
+                return Error(400, "No case type " + Text(body, "case_type_code") + " in department " + department + ".");
             }
-            if (store.Pdossier && string.IsNullOrEmpty(body!["subject"]?["bsn"]?.ToString()))
+            if (store.Pdossier && string.IsNullOrEmpty(body["subject"]?["bsn"]?.ToString()))
             {
                 return Error(400, "A P-dossier requires subject.bsn.");
             }
-            var stored = store.Add(department!, type.AsObject(), body!);
+            var stored = store.Add(department!, type.AsObject(), body);
             return Results.Json(new JsonObject
             {
                 ["case_number"] = Text(stored.Fields, "case_number"),
@@ -132,9 +126,9 @@ public static class Gateway
         group.MapPost("case/get_by_number", async (HttpRequest request) =>
         {
             var body = await ReadBody(request);
-            var found = body == null ? null : store.Find(c => Text(c.Fields, "case_number") == Text(body, "case_number") && c.Department == Text(body, "department"));
+            var found = store.Find(c => Text(c.Fields, "case_number") == Text(body, "case_number") && c.Department == Text(body, "department"));
             return found == null
-                ? Error(404, "No case " + body?["case_number"] + " in department " + body?["department"] + ".")
+                ? Error(404, "No case " + Text(body, "case_number") + " in department " + Text(body, "department") + ".")
                 : Results.Json(found.Fields);
         });
 
@@ -144,7 +138,7 @@ public static class Gateway
         group.MapPost("document/upload_document", async (HttpRequest request) =>
         {
             var body = await ReadBody(request);
-            return body == null ? Error(400, "The body is not a JSON object.") : store.WithCase(Text(body, "case_uuid"), found =>
+            return store.WithCase(Text(body, "case_uuid"), found =>
             {
                 var typeIds = found.Type["documentlabels"]!.AsArray().Select(label => label is JsonObject fields
                     ? Text(fields, "public_name") ?? Text(fields, "type_id")
@@ -183,7 +177,7 @@ public static class Gateway
         group.MapPost("case/close_case", async (HttpRequest request) =>
         {
             var body = await ReadBody(request);
-            return body == null ? Error(400, "The body is not a JSON object.") : store.WithCase(Text(body, "case_uuid"), found =>
+            return store.WithCase(Text(body, "case_uuid"), found =>
             {
                 if (!found.Type["closeresults"]!.AsArray().Any(name => name!.GetValue<string>() == Text(body, "closeresult")))
                 {
@@ -222,15 +216,19 @@ public static class Gateway
     private static bool Subscribes(JsonArray subscriptions, string? key, string? rol, string? messageType) =>
         subscriptions.Any(s => Text(s!.AsObject(), "key") == key && Text(s!.AsObject(), "rol") == rol && Text(s!.AsObject(), "BerichtType") == messageType);
 
-    private static async Task<JsonObject?> ReadBody(HttpRequest request)
+    /// <summary>
+    /// Reads the request body as a JSON object; any other body reads as an empty object, which
+    /// the routes then refuse for what it lacks.
+    /// </summary>
+    private static async Task<JsonObject> ReadBody(HttpRequest request)
     {
         try
         {
-            return await JsonNode.ParseAsync(request.Body) as JsonObject;
+            return await JsonNode.ParseAsync(request.Body) as JsonObject ?? [];
         }
         catch (System.Text.Json.JsonException)
         {
-            return null;
+            return [];
         }
     }
 
