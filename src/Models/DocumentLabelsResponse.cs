@@ -13,7 +13,7 @@ public class DocumentLabel
     /// <summary>
     /// Setting public_name overwrites both name and type_id with the same value.
     /// </summary>
-    public string? public_name { get => name; set => name = type_id = value!; }
+    public string? public_name { get => name; set => name = type_id = value; }
 }
 
 /// <summary>
