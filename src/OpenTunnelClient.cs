@@ -136,13 +136,10 @@ public class OpenTunnelClient : IDisposable
     public async Task<ApiResult<DocumentLabelsResponse>> GetDocumentLabelsAsync(string caseUuid)
     {
         var url = "api/v1/document/get_document_labels?case_uuid=" + Uri.EscapeDataString(caseUuid);
-        // The Accept header is added to the shared defaults once and then stays on every later
-        // request from this client.
-        if (!_httpClient.DefaultRequestHeaders.Accept.Any(header => header.MediaType == "application/json"))
-        {
-            _httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-        }
-        var response = await _httpClient.GetAsync(url);
+        using var message = new HttpRequestMessage(HttpMethod.Get, url);
+        // Accept is set per message, so concurrent requests never change the shared default headers.
+        message.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+        var response = await _httpClient.SendAsync(message);
         var body = await response.Content.ReadAsStringAsync();
         var result = new ApiResult<DocumentLabelsResponse> { StatusCode = (int)response.StatusCode };
         if (response.IsSuccessStatusCode)
